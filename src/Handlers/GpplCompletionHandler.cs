@@ -6,9 +6,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Document;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using IxraRix.GPPL.Server.Localization;
 using IxraRix.GPPL.Server.Parsing;
-using IxraRix.GPPL.Server.Parsing.Ast;
 using IxraRix.GPPL.Server.Pro;
-using IxraRix.GPPL.Server.Services;
 using System.Linq;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
@@ -57,7 +55,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
        ClientCapabilities clientCapabilities) => new()
        {
            DocumentSelector = GpplConstants.DocumentSelector,
-           TriggerCharacters = ["@", ".", " "],
+           TriggerCharacters = new Container<string>("@", ".", " "),
            ResolveProvider = false
        };
 
@@ -609,7 +607,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
         {
             GpplSymbolKind.Procedure => l10n.Get("completion.procedure"),
             GpplSymbolKind.Parameter => l10n.Get("completion.parameter", typeStr),
-            GpplSymbolKind.Variable => l10n.Get(symbol.Scope.Kind == ScopeKind.Global ? "completion.global" : "completion.local", typeStr),
+            GpplSymbolKind.Variable => l10n.Get(symbol.Scope.Kind == GpplScopeKind.Global ? "completion.global" : "completion.local", typeStr),
             _ => typeStr,
         };
     }

@@ -7,6 +7,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Client.Capabilities;
 using OmniSharp.Extensions.LanguageServer.Protocol.Document;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using IxraRix.GPPL.Server.Parsing;
+using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace IxraRix.GPPL.Server.Handlers;
 

@@ -174,7 +174,7 @@ namespace IxraRix.GPPL.Server.Handlers
 
                 var trimmed = lines[i].TrimStart();
                 // Defensive: a comment that happens to be a region marker must not be folded as a comment.
-                if (trimmed.StartsWith(';') && GpplRegionScanner.GetMarkerKind(lines[i]) == BlockMarkerKind.None)
+                if (trimmed.StartsWith(';') && GpplRegionScanner.GetMarkerKind(lines[i]) == GpplRegionMarkerKind.None)
                 {
                     if (commentBlockStart < 0)
                         commentBlockStart = i;

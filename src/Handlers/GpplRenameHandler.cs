@@ -11,6 +11,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Server;
 using OmniSharp.Extensions.LanguageServer.Protocol.Window;
 using IxraRix.GPPL.Server.Parsing;
 using IxraRix.GPPL.Server.Pro;
+using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace IxraRix.GPPL.Server.Handlers;
 

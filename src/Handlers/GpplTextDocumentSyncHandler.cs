@@ -156,9 +156,9 @@ internal sealed class GpplTextDocumentSyncHandler : TextDocumentSyncHandlerBase,
         
         _logger.LogDebug("Opened: {Uri}", uri);
         
-        // Dependents are invalidated here, unlike on change. The URI is marked open only after the
+        // The cache analyses each document alone. The URI is marked open only after the
         // cache holds an analysis for it.
-        var analysis = _cache.UpdateDocument(uri, content, request.TextDocument.Version, invalidateDependents: true);
+        var analysis = _cache.UpdateDocument(uri, content, request.TextDocument.Version);
         _openDocuments[uri] = 1;
         _analysisEvents.Publish(uri, analysis);
         await PublishDiagnosticsAsync(request.TextDocument.Uri, analysis, ct).ConfigureAwait(false);
@@ -175,8 +175,8 @@ internal sealed class GpplTextDocumentSyncHandler : TextDocumentSyncHandlerBase,
         var content = request.ContentChanges.LastOrDefault()?.Text ?? string.Empty;
         var docUri = request.TextDocument.Uri;
 
-        // Немедленный парсинг без инвалидации зависимых документов (invalidateDependents = false)
-        var analysis = _cache.UpdateDocument(uri, content, request.TextDocument.Version, invalidateDependents: false);
+        // Немедленный парсинг; кэш анализирует каждый документ отдельно
+        var analysis = _cache.UpdateDocument(uri, content, request.TextDocument.Version);
         _analysisEvents.Publish(uri, analysis);
 
         var cts = new CancellationTokenSource();

@@ -57,7 +57,7 @@ public sealed class L10n
     /// <summary>
     /// Loads resources for the given locale. Default is English if the file is missing or locale is unknown.
     /// </summary>
-    public static L10n Load(string? locale)
+    public static L10n Load(string? locale = null)
     {
         var normalized = NormalizeLocale(locale);
         var asm = Assembly.GetExecutingAssembly();

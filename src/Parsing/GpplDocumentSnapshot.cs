@@ -1,7 +1,6 @@
 namespace IxraRix.GPPL.Server.Parsing;
 
 using Antlr4.Runtime;
-using GpplParser;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 
 public sealed record GpplDocumentSnapshot(

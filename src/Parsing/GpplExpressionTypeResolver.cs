@@ -1,7 +1,6 @@
 namespace IxraRix.GPPL.Server.Parsing;
 
 using Antlr4.Runtime.Tree;
-using GpplParser;
 
 /// <summary>
 /// Resolves the <see cref="GpplType"/> of the `rightPartOfAssignment` grammar rule — the

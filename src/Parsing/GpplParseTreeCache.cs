@@ -73,9 +73,9 @@ public sealed class GpplParseTreeCache
                 sw.Elapsed.TotalMilliseconds.ToString("F2"));
             var rejected = new GpplDocumentAnalysis(
                 new GpplDocumentSnapshot(null, null, text, new[] { limitsViolation }),
-                symbolTable: null,
-                localDiagnostics: limitsViolation,
-                version: version);
+                SymbolTable: null,
+                LimitDiagnostic: limitsViolation,
+                Version: version);
             // An oversized document is still stored, under the same version guard, so the limits
             // diagnostic is reported and older content is replaced.
             return Store(uri, rejected, forceOverwrite);
@@ -105,7 +105,7 @@ public sealed class GpplParseTreeCache
                 var vmidVars = ResolveVmidVariables(uri);
                 var builder = new GpplSymbolTableBuilder(
                     _localeHolder.Catalog, _localeHolder.L10n, vmidVars, _localeHolder.Builtins, _proFeatures,
-                    OmniSharp.Extensions.LanguageServer.Protocol.DocumentUri.Parse(uri, allowUnsafe: false));
+                    OmniSharp.Extensions.LanguageServer.Protocol.DocumentUri.Parse(uri, strict: false));
                 symbolTable = builder.Build(result.Tree);
             }
             catch (Exception ex)
@@ -128,8 +128,8 @@ public sealed class GpplParseTreeCache
             crossingDiagnostics = computed.Count > 0 ? computed : null;
         }
 
-        var analysis = new GpplDocumentAnalysis(snapshot, symbolTable, version: version,
-            precomputedRegionDiagnostics: crossingDiagnostics);
+        var analysis = new GpplDocumentAnalysis(snapshot, symbolTable, Version: version,
+            RegionDiagnostics: crossingDiagnostics);
 
         var stored = Store(uri, analysis, forceOverwrite);
 

@@ -9,7 +9,7 @@ namespace IxraRix.GPPL.Server.Parsing
     /// </summary>
     /// <param name="Kind">The kind of scope.</param>
     /// <param name="OwningProcedure">The name of the owning procedure, if applicable.</param>
-    public sealed record GpplScope(GpplScopeKind Kind, string OwningProcedure);
+    public sealed record GpplScope(GpplScopeKind Kind, string? OwningProcedure = null);
 
     /// <summary>
     /// Represents a reference to a symbol.

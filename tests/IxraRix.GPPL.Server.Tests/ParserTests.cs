@@ -1,0 +1,27 @@
+namespace IxraRix.GPPL.Server.Tests;
+
+public class ParserTests
+{
+    [Fact]
+    public void ValidPostParsesWithoutDiagnostics()
+    {
+        var analysis = new Docs().Open(Docs.ValidPost);
+
+        Assert.Empty(analysis.Snapshot.ParseDiagnostics);
+        Assert.Empty(Docs.Codes(analysis));
+    }
+
+    [Theory]
+    [InlineData("@init_post\n  numeric a\n  a = (1 + 2\nendp\n", "GPPL1010", "Missing closing parenthesis ')'")]
+    [InlineData("@init_post\n  numeric a\n", "GPPL1020", "Missing 'endp': the procedure is not closed")]
+    [InlineData("@init_post\n  numeric a\n  if a > 1\n    a = 2\nendp\n", "GPPL1021", "Missing 'endif' before 'endp'")]
+    [InlineData("@init_post\n  string s\n  s = \"abc\nendp\n", "GPPL1001", "Unterminated string literal")]
+    [InlineData("@init_post\n  numeric a\n  a = 1 $ 2\nendp\n", "GPPL1002", "Unexpected character '$'")]
+    public void SyntaxErrorsGetTheirCodeAndReadableMessage(string text, string code, string message)
+    {
+        var first = new Docs().Open(text).Snapshot.ParseDiagnostics[0];
+
+        Assert.Equal(code, first.Code!.Value.String);
+        Assert.Equal(message, first.Message);
+    }
+}
