@@ -24,4 +24,25 @@ public class ParserTests
         Assert.Equal(code, first.Code!.Value.String);
         Assert.Equal(message, first.Message);
     }
+
+    [Fact]
+    public void TooDeepNestingIsReportedAloneWithoutAnalysis()
+    {
+        var analysis = new Docs().Open("@init_post\n  numeric a\n  a = " + new string('(', 200) + "1\nendp\n");
+
+        Assert.Equal("GPPL3003", analysis.LimitDiagnostic!.Code!.Value.String);
+        Assert.Null(analysis.SymbolTable);
+    }
+
+    [Fact]
+    public void AnOlderVersionDoesNotReplaceANewerOne()
+    {
+        var docs = new Docs();
+        docs.Cache.UpdateDocument(Docs.Uri, "@init_post\nendp\n", version: 3);
+
+        var kept = docs.Cache.UpdateDocument(Docs.Uri, "@stale\nendp\n", version: 2);
+
+        Assert.Equal(3, kept.Version);
+        Assert.Equal("@init_post", docs.Cache.GetAnalysis(Docs.Uri)!.SymbolTable!.GetProcedures().Single().Name);
+    }
 }

@@ -20,6 +20,28 @@ public class SymbolTableTests
         Assert.Equal([code], Docs.Codes(new Docs().Open(text)));
     }
 
+    [Theory]
+    [InlineData("logical b\n  b = (1)", false)]
+    [InlineData("logical b\n  b = 2", true)]
+    [InlineData("integer n\n  n = 4 / 2", false)]
+    [InlineData("integer n\n  string s\n  s = n", true)]
+    [InlineData("integer n\n  n = strlen('abc')", false)]
+    public void AssignmentTypeRules(string body, bool mismatch)
+    {
+        var codes = Docs.Codes(new Docs().Open($"@init_post\n  {body}\nendp\n"));
+
+        Assert.Equal(mismatch, codes.Contains("GPPL2008"));
+    }
+
+    [Fact]
+    public void UndeclaredNameIsOnlyAHintWhenAFileIsIncluded()
+    {
+        var diagnostic = Docs.AllDiagnostics(new Docs().Open("inc 'lib.inc'\n@init_post\n  numeric a\n  a = b\nendp\n")).Single();
+
+        Assert.Equal((DiagnosticSeverity.Hint, "GPPL2007"), (diagnostic.Severity, diagnostic.Code!.Value.String));
+        Assert.Equal("'b' is not declared in this file; it may come from an included file", diagnostic.Message);
+    }
+
     [Fact]
     public void SymbolIsFoundAtAReferenceAndJustAfterIt()
     {
