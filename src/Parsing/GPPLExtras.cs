@@ -33,8 +33,11 @@ public enum GpplSymbolModifiers : int
 /// </summary>
 internal enum GpplRegionMarkerKind
 {
+    /// <summary>Not a region marker.</summary>
     None  = 0,
+    /// <summary><c>;#region Name</c>.</summary>
     Start = 1,
+    /// <summary><c>;#endregion</c>.</summary>
     End   = 2,
 }
 

@@ -79,9 +79,9 @@ internal sealed class GpplErrorListener : IAntlrErrorListener<IToken>, IAntlrErr
         // it. Duplicate lines collapse in the set.
         _lexerErrorLines.Add(line);
         var humanized = HumanizeLexerError(msg);
-        // The code is chosen from the text prefix of the humanized message. Any message not
-        // starting with "Unterminated", including raw text when the regex fails, gets GPPL1002.
-        string code = humanized.StartsWith("Unterminated") ? "GPPL1001" : "GPPL1002";
+        // The code is chosen from the humanized message in the current locale. Any other message,
+        // including raw text when the regex fails, gets GPPL1002.
+        string code = humanized == _l10n.Get("parser.unterminated_string") ? "GPPL1001" : "GPPL1002";
         AddDiagnostic(line, charPositionInLine, charPositionInLine + 1, humanized, code);
     }
 

@@ -1,14 +1,23 @@
 namespace IxraRix.GPPL.Server.Parsing;
 
-/// <summary>A single source comment region marker.</summary>
+/// <summary>
+/// A single source comment region marker: a parsed <c>;#region</c> / <c>;#endregion</c> line.
+/// Columns are zero-based; the name span covers the characters between <c>#region</c> and any
+/// trailing whitespace.
+/// </summary>
 internal readonly record struct GpplRegionMarker(
     GpplRegionMarkerKind Kind,
     string Name,
     int NameStartColumn,
     int NameEndColumn);
 
-/// <summary>Preprocessor &lt;REGION&gt; block.</summary>
+/// <summary>Preprocessor &lt;REGION&gt; block: the extent of a <c>;#region ... ;#endregion</c> pair.</summary>
+/// <param name="StartLine">Zero-based line of the opening marker.</param>
+/// <param name="EndLine">Zero-based line of the closing marker.</param>
 /// <param name="Name">Raw identifier after keyword, or empty when absent.</param>
+/// <param name="NameStartColumn">Zero-based start column of the name on the opening marker.</param>
+/// <param name="NameEndColumn">Zero-based end column of the name on the opening marker.</param>
+/// <param name="IsClosed">False when no matching <c>;#endregion</c> was found (block extends to EOF).</param>
 internal sealed record GpplRegionBlock(
     int StartLine,
     int EndLine,

@@ -17,6 +17,14 @@ public class LocalizationTests
     }
 
     [Fact]
+    public void UnterminatedStringKeepsItsCodeInAnotherLocale()
+    {
+        var diagnostic = new Docs("de").Open("@init_post\n  string s\n  s = \"abc\nendp\n").Snapshot.ParseDiagnostics[0];
+
+        Assert.Equal(("GPPL1001", "Nicht abgeschlossene Zeichenkette"), (diagnostic.Code!.Value.String, diagnostic.Message));
+    }
+
+    [Fact]
     public async Task SystemVariableHoversWithItsSummary()
     {
         var docs = new Docs("de");
