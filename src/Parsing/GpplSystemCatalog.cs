@@ -153,7 +153,7 @@ public sealed class GpplSystemCatalog
     /// Maps a client locale (e.g. "ru-RU") to a resource suffix (".ru");
     /// empty for the default locale or unsupported ones.
     /// </summary>
-    private static string NormalizeLocaleSuffix(string? locale)
+    internal static string NormalizeLocaleSuffix(string? locale)
     {
         if (string.IsNullOrWhiteSpace(locale)) return "";
         // Only the first two characters count: "ru-RU" gives ".ru", "de" gives ".de", anything
@@ -162,7 +162,7 @@ public sealed class GpplSystemCatalog
         return lang is "ru" or "de" ? "." + lang : "";
     }
 
-    private static string? FindResource(Assembly asm, string endsWith)
+    internal static string? FindResource(Assembly asm, string endsWith)
     {
         // Resource naming: namespace.Parsing.system-variables.json (with dots).
         return asm.GetManifestResourceNames()

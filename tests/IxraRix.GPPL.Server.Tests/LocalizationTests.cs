@@ -49,7 +49,7 @@ public class LocalizationTests
     [Fact]
     public async Task BuiltinSignatureHelpMarksTheActiveParameter()
     {
-        var docs = new Docs();
+        var docs = new Docs("ru");
         docs.Open("@init_post\n  string s\n  s = substr(s, 1, \nendp\n");
         var handler = new GpplSignatureHelpHandler(NullLogger<GpplSignatureHelpHandler>.Instance, docs.Cache, docs.Locale);
 
@@ -57,6 +57,7 @@ public class LocalizationTests
 
         Assert.Equal("substr(string text, integer start, integer length)", help.Signatures.Single().Label);
         Assert.Equal(2, help.ActiveParameter);
+        Assert.Equal("length символов строки, начиная с позиции start.", help.Signatures.Single().Documentation!.MarkupContent!.Value);
     }
 
     [Fact]
