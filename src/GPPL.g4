@@ -7,11 +7,13 @@ options { caseInsensitive = true; }
 // ---- parser ----
 
 post
-    : (endOfLine | including | procedureDefinition)* EOF
+    : (endOfLine | including | procedureDefinition (endOfLine | EOF))* EOF
     ;
 
+// The last line of a post may be a comment with no line break after it.
 endOfLine
     : Comment? NewLine+
+    | Comment EOF
     ;
 
 including
@@ -26,8 +28,9 @@ procedureDeclaration
     : procedureNameDeclaration procedureArgumentsDeclaration? endOfLine
     ;
 
+// The line break after endp belongs to post, so a procedure's range ends at its endp.
 endProcedureDeclaration
-    : Endp endOfLine?
+    : Endp
     ;
 
 procedureNameDeclaration

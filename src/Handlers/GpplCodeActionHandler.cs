@@ -360,9 +360,12 @@ internal sealed class GpplCodeActionHandler : CodeActionHandlerBase
         Position insertPoint;
         string newText;
 
-        // The diagnostic may point one line past the end when the file ends inside an open block.
+        // The diagnostic may point one line past the end when the file ends inside an open block,
+        // or at the end of a last line that has text when the file has no final line break.
         // The keyword then goes after the last line, with the EOL placed before it.
-        if (zeroBasedLine >= lines.Length)
+        if (zeroBasedLine >= lines.Length
+            || (zeroBasedLine == lines.Length - 1 && lines[zeroBasedLine].Length > 0
+                && diagnostic.Range.Start.Character >= lines[zeroBasedLine].Length))
         {
             // Insertion point is past the last line - insert at end of last line
             var lastLine = lines.Length - 1;

@@ -210,7 +210,8 @@ internal sealed class GpplDocumentLinkHandler : DocumentLinkHandlerBase
         {
             var local = uri.GetFileSystemPath();
             if (string.IsNullOrEmpty(local)) return null;
-            return Path.GetDirectoryName(local);
+            var directory = Path.GetDirectoryName(local);
+            return string.IsNullOrEmpty(directory) ? null : directory;
         }
         catch
         {

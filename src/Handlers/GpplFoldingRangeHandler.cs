@@ -212,16 +212,18 @@ namespace IxraRix.GPPL.Server.Handlers
         }
 
         /// <summary>
-        /// Case-insensitive prefix match that also ensures the next char is not letter/digit, so that
-        /// 'if' does not match 'iffy' and 'endif' does not match 'endiff'.
+        /// Case-insensitive prefix match that also ensures the next char is not a letter, digit or
+        /// '_', which belong to a name, so that 'if' does not match 'iffy' or 'if_done' and 'endif'
+        /// does not match 'endiff'.
         /// </summary>
         private static bool StartsWithKeyword(ReadOnlySpan<char> span, string keyword)
         {
             if (!span.StartsWith(keyword.AsSpan(), StringComparison.OrdinalIgnoreCase))
                 return false;
-            // The keyword may end the line or be followed by a non-alphanumeric character such as
-            // '(' or a space.
-            return span.Length == keyword.Length || !char.IsLetterOrDigit(span[keyword.Length]);
+            // The keyword may end the line or be followed by a character that is not part of a name,
+            // such as '(' or a space.
+            return span.Length == keyword.Length
+                || !(char.IsLetterOrDigit(span[keyword.Length]) || span[keyword.Length] == '_');
         }
 
         /// <summary>

@@ -317,7 +317,8 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
     }
 
     public override object? VisitProcedureCall(GPPLParser.ProcedureCallContext ctx) {
-        var nameNode = ctx.procedureNameDeclaration()?.ProcedureName();
+        var nameDecl = ctx.procedureNameDeclaration();
+        var nameNode = nameDecl?.ProcedureName() ?? nameDecl?.id()?.Id();
         if (nameNode is not null) {
             var token = nameNode.Symbol;
             var name = token.Text;

@@ -99,6 +99,7 @@ public class HandlerTests
 
         var outline = result!.Select(s => s.DocumentSymbol!).ToList();
         Assert.Equal(["@init_post", "@cut"], outline.Select(s => s.Name));
+        Assert.Equal(new Range(0, 0, 6, 4), outline[0].Range);
         Assert.Equal([("speed", "global numeric")], outline[0].Children!.Select(c => (c.Name, c.Detail)));
         Assert.Equal("parameters: 1", outline[1].Detail);
     }
@@ -111,17 +112,21 @@ public class HandlerTests
         var result = await handler.Handle(new FoldingRangeRequestParam { TextDocument = Docs.Doc }, default);
 
         Assert.Equal([(0, 5), (3, 4), (7, 10)], result!.Select(r => (r.StartLine, r.EndLine)).Order());
+
+        _docs.Open("@init_post\n  global integer if_done, while_n\n  if_done = 1\n  while_n = 2\n  if if_done > 0 then\n    if_done = 0\n    while_n = 0\n  endif\nendp\n");
+        result = await handler.Handle(new FoldingRangeRequestParam { TextDocument = Docs.Doc }, default);
+        Assert.Equal([(0, 7), (4, 6)], result!.Select(r => (r.StartLine, r.EndLine)).Order());
     }
 
     [Fact]
     public async Task FormattingIndentsBodiesAndSpacesOperators()
     {
-        _docs.Open("@p(numeric a,integer b)\nif a>b then\n{nb,'X' a:'#.#'}\nendif\nendp");
+        _docs.Open("@p(numeric a,integer b)\nif a>b then\n{nb,'X' a:'#.#'}\nendif\nendp ; done");
         var handler = new GpplDocumentFormattingHandler(NullLogger<GpplDocumentFormattingHandler>.Instance, _docs.Cache);
 
         var result = await handler.Handle(new DocumentFormattingParams { TextDocument = Docs.Doc }, default);
 
-        Assert.Equal("@p(numeric a, integer b)\n  if a > b then\n    { nb, 'X' a:'#.#' }\n  endif\nendp\n", result!.Single().NewText);
+        Assert.Equal("@p(numeric a, integer b)\n  if a > b then\n    { nb, 'X' a:'#.#' }\n  endif\nendp ; done\n", result!.Single().NewText);
     }
 
     [Fact]
@@ -150,6 +155,9 @@ public class HandlerTests
         var links = await handler.Handle(new DocumentLinkParams { TextDocument = new TextDocumentIdentifier(uri) }, default);
 
         Assert.Equal((new Range(0, 4, 0, 16), Path.Combine(dir, "common.inc")), (links!.Single().Range, links.Single().Target!.GetFileSystemPath()));
+
+        _docs.Open("inc \"common.inc\"\n", "untitled:Untitled-1");
+        Assert.Null(await handler.Handle(new DocumentLinkParams { TextDocument = new TextDocumentIdentifier("untitled:Untitled-1") }, default));
     }
 
     [Fact]
@@ -166,5 +174,14 @@ public class HandlerTests
 
         Assert.Equal(["Insert 'endif'", "Generate '@init_post' procedure", "Generate '@init_inc' procedure"],
             result!.Select(a => a.CodeAction!.Title));
+
+        analysis = _docs.Open("@init_post\n  numeric a\n  a = 1");
+        result = await handler.Handle(new CodeActionParams
+        {
+            TextDocument = Docs.Doc, Range = new Range(0, 0, 0, 0),
+            Context = new CodeActionContext { Diagnostics = new Container<Diagnostic>(Docs.AllDiagnostics(analysis)) },
+        }, default);
+        var edit = result!.Single().CodeAction!.Edit!.Changes![DocumentUri.Parse(Docs.Uri)].Single();
+        Assert.Equal((new Range(2, 7, 2, 7), "\nendp"), (edit.Range, edit.NewText));
     }
 }

@@ -28,11 +28,12 @@ public class LocalizationTests
     public async Task SystemVariableHoversWithItsSummary()
     {
         var docs = new Docs("de");
-        docs.Open("@init_post\n  numeric a\n  a = FEED\nendp\n");
+        docs.Open("@init_post\n  numeric a\n  a = FEED\n  call DrawCircle(a, 5)\nendp\n");
 
         var hover = await Hover(docs, new Position(2, 7));
 
         Assert.Contains("_Aktueller Vorschub._", hover);
+        Assert.Equal("**Systemprozedur** `DrawCircle`  \n_Zeichnet einen Kreis in der Bahnvorschau._", await Hover(docs, new Position(3, 9)));
     }
 
     [Fact]

@@ -2,10 +2,13 @@ namespace IxraRix.GPPL.Server.Tests;
 
 public class ParserTests
 {
-    [Fact]
-    public void ValidPostParsesWithoutDiagnostics()
+    [Theory]
+    [InlineData(Docs.ValidPost)]
+    [InlineData(";#region Main\n@init_post\n  global numeric a\n  a = 1\nendp\n;#endregion")]
+    [InlineData("@init_post\n  global numeric a\n  a = 1\nendp ; done")]
+    public void ValidPostParsesWithoutDiagnostics(string text)
     {
-        var analysis = new Docs().Open(Docs.ValidPost);
+        var analysis = new Docs().Open(text);
 
         Assert.Empty(analysis.Snapshot.ParseDiagnostics);
         Assert.Empty(Docs.Codes(analysis));

@@ -13,6 +13,7 @@ public class SymbolTableTests
     [InlineData("GPPL2005", "@p\n  numeric a\nendp\n")]
     [InlineData("GPPL2006", "@init_post\n  numeric a\nendp\n@p\n  global numeric g\nendp\n")]
     [InlineData("GPPL2007", "@init_post\n  numeric a\n  a = b\nendp\n")]
+    [InlineData("GPPL2007", "@init_post\n  call nosuchproc(1)\nendp\n")]
     [InlineData("GPPL2008", "@init_post\n  numeric a\n  a = 'text'\nendp\n")]
     [InlineData("GPPL2009", "@init_post\n;#region Setup\n  numeric a\nendp\n;#endregion\n")]
     public void EachSemanticRuleReportsItsCode(string code, string text)
