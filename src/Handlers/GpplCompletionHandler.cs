@@ -582,7 +582,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
         if (parameters.Count == 0)
             return l10n.Get("completion.procedure_no_params");
         var paramList = string.Join(", ", parameters.Select(p =>
-            p.Type.ToString().ToLower() + " " + p.Name));
+            p.Type.ToString().ToLowerInvariant() + " " + p.Name));
         return $"({paramList})";
     }
 

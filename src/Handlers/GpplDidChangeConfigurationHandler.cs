@@ -124,7 +124,7 @@ internal sealed class GpplDidChangeConfigurationHandler : DidChangeConfiguration
 
         // Only positive integers are accepted; zero, negatives, null or a non-numeric value leave
         // the current limit unchanged.
-        if (section["maxFiles"]?.Value<int?>() is int max and > 0 && max != _settings.WorkspaceMaxFiles)
+        if (int.TryParse(section["maxFiles"]?.ToString(), out var max) && max > 0 && max != _settings.WorkspaceMaxFiles)
         {
             _logger.LogInformation(
                 "workspace.maxFiles changed: {Old} -> {New}",
@@ -134,7 +134,7 @@ internal sealed class GpplDidChangeConfigurationHandler : DidChangeConfiguration
             _settings.WorkspaceMaxFiles = max;
         }
 
-        if (section["excludeGlobs"] is { } globs)
+        if (section["excludeGlobs"] is JArray globs)
         {
             // Null and blank entries are dropped; an array reduced to nothing this way is ignored
             // rather than clearing the existing patterns.

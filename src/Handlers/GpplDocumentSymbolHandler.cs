@@ -268,7 +268,7 @@ internal sealed class GpplDocumentSymbolHandler : DocumentSymbolHandlerBase
     private static string FormatDetail(GpplSymbol sym, L10n l10n)
     {
         // An unknown type adds no word, so the detail falls back to the scope label alone.
-        string type = sym.Type != GpplType.Unknown ? sym.Type.ToString().ToLower() : "";
+        string type = sym.Type != GpplType.Unknown ? sym.Type.ToString().ToLowerInvariant() : "";
         string scopeLabel = sym.Scope.Kind == GpplScopeKind.Global ? l10n.Get("symbol.global") : l10n.Get("symbol.local");
 
         if (sym.Kind == GpplSymbolKind.Parameter)

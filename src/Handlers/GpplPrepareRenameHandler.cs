@@ -5,6 +5,7 @@ using OmniSharp.Extensions.LanguageServer.Protocol.Client.Capabilities;
 using OmniSharp.Extensions.LanguageServer.Protocol.Document;
 using OmniSharp.Extensions.LanguageServer.Protocol.Models;
 using IxraRix.GPPL.Server.Parsing;
+using IxraRix.GPPL.Server.Pro;
 using Range = OmniSharp.Extensions.LanguageServer.Protocol.Models.Range;
 
 namespace IxraRix.GPPL.Server.Handlers;
@@ -18,10 +19,12 @@ namespace IxraRix.GPPL.Server.Handlers;
 internal sealed class GpplPrepareRenameHandler : PrepareRenameHandlerBase
 {
     private readonly GpplParseTreeCache _cache;
+    private readonly IProFeatureProvider? _proFeatures;
 
-    public GpplPrepareRenameHandler(GpplParseTreeCache cache)
+    public GpplPrepareRenameHandler(GpplParseTreeCache cache, IProFeatureProvider? proFeatures = null)
     {
         _cache = cache;
+        _proFeatures = proFeatures;
     }
 
     protected override RenameRegistrationOptions CreateRegistrationOptions(
@@ -50,7 +53,13 @@ internal sealed class GpplPrepareRenameHandler : PrepareRenameHandlerBase
         var symbol = analysis.SymbolTable.FindSymbolAtPosition(request.Position);
         if (symbol is null)
         {
-            return Task.FromResult<RangeOrPlaceholderRange?>(null);
+            // As in the rename handler, an identifier this file does not resolve can still be
+            // renamed by the multi-file path; the editor then takes the word at the cursor.
+            return Task.FromResult<RangeOrPlaceholderRange?>(
+                _proFeatures?.CanHandleMultiFile == true &&
+                GpplIdentifierExtractor.GetIdentifierAtPosition(analysis.Snapshot, request.Position) is not null
+                    ? new RangeOrPlaceholderRange(new RenameDefaultBehavior { DefaultBehavior = true })
+                    : null);
         }
 
         if (symbol.Modifiers.HasFlag(GpplSymbolModifiers.System) ||

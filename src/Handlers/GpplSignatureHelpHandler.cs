@@ -95,7 +95,7 @@ internal sealed class GpplSignatureHelpHandler : SignatureHelpHandlerBase
 
         if (parameters.Count == 0) return null;
 
-        var paramLabels = parameters.Select(p => $"{p.Type.ToString().ToLower()} {p.Name}").ToList();
+        var paramLabels = parameters.Select(p => $"{p.Type.ToString().ToLowerInvariant()} {p.Name}").ToList();
         var label = $"{proc.Name}({string.Join(", ", paramLabels)})";
         var paramInfos = paramLabels.Select(pl => new ParameterInformation { Label = pl }).ToArray();
 
@@ -170,7 +170,8 @@ internal sealed class GpplSignatureHelpHandler : SignatureHelpHandlerBase
     /// </summary>
     private static (string Name, int ActiveParamIndex)? FindCallContext(string lineText, int cursor)
     {
-        var inString = BuildStringMask(lineText, cursor);
+        var inString = BuildStringMask(lineText, cursor, out var cursorInString);
+        if (cursorInString) return null;
         var depth = 0;
         var paramIdx = 0;
 
@@ -220,9 +221,10 @@ internal sealed class GpplSignatureHelpHandler : SignatureHelpHandlerBase
     /// Builds a bool array (length = cursor) where true means the character at that
     /// index is inside a string literal (or is a string delimiter/escape char).
     /// Per-line state: a string that doesn't close before the line ends leaves an
-    /// open state; callers scanning backwards never cross line boundaries.
+    /// open state, reported in <paramref name="openAtCursor"/>; callers scanning backwards never
+    /// cross line boundaries.
     /// </summary>
-    private static bool[] BuildStringMask(string lineText, int cursor)
+    private static bool[] BuildStringMask(string lineText, int cursor, out bool openAtCursor)
     {
         // The mask covers only indexes 0 to cursor - 1, the same range FindCallContext scans.
         var mask = new bool[cursor];
@@ -250,6 +252,7 @@ internal sealed class GpplSignatureHelpHandler : SignatureHelpHandlerBase
             }
         }
 
+        openAtCursor = strDelim != '\0';
         return mask;
     }
 }

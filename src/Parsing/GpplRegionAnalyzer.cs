@@ -14,7 +14,7 @@ internal static class GpplRegionAnalyzer
         GpplSymbolTable symbolTable,
         L10n l10n)
     {
-        var blocks = GpplRegionScanner.Scan(lines);
+        var blocks = GpplRegionScanner.Scan(lines ?? Array.Empty<string>());
         if (blocks.Count == 0)
         {
             return Array.Empty<Diagnostic>();
