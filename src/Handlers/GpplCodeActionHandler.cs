@@ -81,60 +81,60 @@ internal sealed class GpplCodeActionHandler : CodeActionHandlerBase
                     continue;
 
                 // endp/endif/endw: insert the expected closing keyword
-                case "GPPL1020":
+                case GpplConstants.ParserCodes.MissingEndp:
                     var endpAction = BuildInsertKeywordAction(uri, diagnostic, "endp", analysis.Snapshot.Lines, eol);
                     if (endpAction is not null)
                         actions.Add(new CommandOrCodeAction(endpAction));
                     continue;
-                case "GPPL1021":
+                case GpplConstants.ParserCodes.MissingEndif:
                     var endifAction = BuildInsertKeywordAction(uri, diagnostic, "endif", analysis.Snapshot.Lines, eol);
                     if (endifAction is not null)
                         actions.Add(new CommandOrCodeAction(endifAction));
                     continue;
-                case "GPPL1022":
+                case GpplConstants.ParserCodes.MissingEndw:
                     var endwAction = BuildInsertKeywordAction(uri, diagnostic, "endw", analysis.Snapshot.Lines, eol);
                     if (endwAction is not null)
                         actions.Add(new CommandOrCodeAction(endwAction));
                     continue;
 
                 // GPPL1001: missing closing quote for a string literal
-                case "GPPL1001":
+                case GpplConstants.ParserCodes.UnterminatedString:
                     var stringCloseAction = BuildCloseStringAction(uri, diagnostic, analysis.Snapshot.Lines);
                     if (stringCloseAction is not null)
                         actions.Add(new CommandOrCodeAction(stringCloseAction));
                     continue;
 
                 // GPPL1011: missing closing brace '}'
-                case "GPPL1011":
+                case GpplConstants.ParserCodes.MissingClosingBrace:
                     var braceCloseAction = BuildCloseBraceAction(uri, diagnostic, analysis.Snapshot.Lines);
                     if (braceCloseAction is not null)
                         actions.Add(new CommandOrCodeAction(braceCloseAction));
                     continue;
 
                 // GPPL2003/2002: duplicate param/local
-                case "GPPL2003":
-                case "GPPL2002":
+                case GpplConstants.SemanticCodes.VariableAlreadyDeclaredInScope:
+                case GpplConstants.SemanticCodes.GlobalVariableAlreadyDeclared:
                     var dupAction = BuildDeleteDeclarationAction(uri, diagnostic, analysis.Snapshot.Lines);
                     if (dupAction is not null)
                         actions.Add(new CommandOrCodeAction(dupAction));
                     continue;
 
                 // GPPL2001: rename system var → _custom
-                case "GPPL2001":
+                case GpplConstants.SemanticCodes.CannotRedeclareSystemVariable:
                     var sysvarAction = BuildRenameSystemVarAction(uri, diagnostic);
                     if (sysvarAction is not null)
                         actions.Add(new CommandOrCodeAction(sysvarAction));
                     continue;
 
                 // GPPL2004: shadowing → _local
-                case "GPPL2004":
+                case GpplConstants.SemanticCodes.LocalShadowsGlobal:
                     var shadowAction = BuildRenameShadowingVarAction(uri, diagnostic);
                     if (shadowAction is not null)
                         actions.Add(new CommandOrCodeAction(shadowAction));
                     continue;
 
                 // GPPL2005: generate missing procedure (@init_post or @init_inc)
-                case "GPPL2005":
+                case GpplConstants.SemanticCodes.MissingInitProcedure:
                     // Multi-file aware ordering: when the current file is included by
                     // other files, @init_inc is the most likely intent — promote it to
                     // first position and mark it as the preferred (lightbulb default).
@@ -161,14 +161,14 @@ internal sealed class GpplCodeActionHandler : CodeActionHandlerBase
                     continue;
 
                 // GPPL2006: misplaced top-level procedure - move to @init_post or @init_inc
-                case "GPPL2006":
+                case GpplConstants.SemanticCodes.GlobalOutsideInit:
                     var moveAction = BuildMoveToInitAction(uri, diagnostic, analysis);
                     if (moveAction is not null)
                         actions.Add(new CommandOrCodeAction(moveAction));
                     continue;
 
                 // GPPL3001: switch gppl.encoding to one that can represent the character in the diagnostic data
-                case "GPPL3001":
+                case GpplConstants.EncodingCodes.NonRepresentableCharacters:
                     var encodingAction = BuildSwitchEncodingAction(uri, diagnostic);
                     if (encodingAction is not null)
                         actions.Add(new CommandOrCodeAction(encodingAction));

@@ -135,7 +135,7 @@ internal sealed class GpplTextDocumentSyncHandler : TextDocumentSyncHandlerBase,
     }
 
     public override TextDocumentAttributes GetTextDocumentAttributes(DocumentUri uri)
-        => new(uri, "gppl");
+        => new(uri, GpplConstants.LanguageId);
 
     protected override TextDocumentSyncRegistrationOptions CreateRegistrationOptions(
         TextSynchronizationCapability capability,

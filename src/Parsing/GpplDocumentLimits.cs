@@ -31,8 +31,8 @@ public static class GpplDocumentLimits
             {
                 Range = new OmniSharp.Extensions.LanguageServer.Protocol.Models.Range(0, 0, 0, 1),
                 Severity = DiagnosticSeverity.Warning,
-                Source = "gppl-limits",
-                Code = "GPPL3002",
+                Source = GpplConstants.LimitDiagnosticSource,
+                Code = GpplConstants.LimitCodes.DocumentTooLarge,
                 Message = l10n.Get("diag.document_too_large", FormatMb(text.Length), FormatMb(MaxDocumentSize)),
             };
         }
@@ -43,8 +43,8 @@ public static class GpplDocumentLimits
             {
                 Range = new OmniSharp.Extensions.LanguageServer.Protocol.Models.Range(line, col, line, col + 1),
                 Severity = DiagnosticSeverity.Warning,
-                Source = "gppl-limits",
-                Code = "GPPL3003",
+                Source = GpplConstants.LimitDiagnosticSource,
+                Code = GpplConstants.LimitCodes.NestingTooDeep,
                 Message = l10n.Get("diag.nesting_too_deep", MaxNestingDepth),
             };
         }

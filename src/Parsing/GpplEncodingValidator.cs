@@ -101,8 +101,8 @@ public static class GpplEncodingValidator
             {
                 Range = new OmniSharp.Extensions.LanguageServer.Protocol.Models.Range(line, col, line, col + replacementLength),
                 Severity = DiagnosticSeverity.Warning,
-                Source = "gppl-encoding",
-                Code = "GPPL3001",
+                Source = GpplConstants.EncodingDiagnosticSource,
+                Code = GpplConstants.EncodingCodes.NonRepresentableCharacters,
                 Message = message,
                 Data = (int)character,
             },

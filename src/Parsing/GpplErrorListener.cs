@@ -81,7 +81,9 @@ internal sealed class GpplErrorListener : IAntlrErrorListener<IToken>, IAntlrErr
         var humanized = HumanizeLexerError(msg);
         // The code is chosen from the humanized message in the current locale. Any other message,
         // including raw text when the regex fails, gets GPPL1002.
-        string code = humanized == _l10n.Get("parser.unterminated_string") ? "GPPL1001" : "GPPL1002";
+        string code = humanized == _l10n.Get("parser.unterminated_string")
+            ? GpplConstants.ParserCodes.UnterminatedString
+            : GpplConstants.ParserCodes.UnexpectedCharacter;
         AddDiagnostic(line, charPositionInLine, charPositionInLine + 1, humanized, code);
     }
 
@@ -112,13 +114,13 @@ internal sealed class GpplErrorListener : IAntlrErrorListener<IToken>, IAntlrErr
     /// ANTLR reports 1-based lines while LSP ranges are 0-based, so the line is shifted by one.
     /// Columns are 0-based in both and pass through unchanged.
     /// </summary>
-    private void AddDiagnostic(int line, int startChar, int endChar, string msg, string code = "GPPL1099") =>
+    private void AddDiagnostic(int line, int startChar, int endChar, string msg, string code = GpplConstants.ParserCodes.UnexpectedToken) =>
         Diagnostics.Add(new Diagnostic
         {
             Range = new OmniSharp.Extensions.LanguageServer.Protocol.Models.Range(
                 line - 1, startChar, line - 1, endChar),
             Severity = DiagnosticSeverity.Error,
-            Source = "gppl-parser",
+            Source = GpplConstants.ParserDiagnosticSource,
             Code = code,
             Message = msg
         });
@@ -362,12 +364,12 @@ internal sealed class GpplErrorListener : IAntlrErrorListener<IToken>, IAntlrErr
     /// </summary>
     private static string ResolveParserCode(string humanized)
     {
-        if (humanized.Contains("closing parenthesis") || humanized.Contains("')'")) return "GPPL1010";
-        if (humanized.Contains("closing brace") || humanized.Contains("'}'")) return "GPPL1011";
-        if (humanized.Contains("endif")) return "GPPL1021";
-        if (humanized.Contains("endw")) return "GPPL1022";
-        if (humanized.Contains("endp")) return "GPPL1020";
-        return "GPPL1099";
+        if (humanized.Contains("closing parenthesis") || humanized.Contains("')'")) return GpplConstants.ParserCodes.MissingClosingParenthesis;
+        if (humanized.Contains("closing brace") || humanized.Contains("'}'")) return GpplConstants.ParserCodes.MissingClosingBrace;
+        if (humanized.Contains("endif")) return GpplConstants.ParserCodes.MissingEndif;
+        if (humanized.Contains("endw")) return GpplConstants.ParserCodes.MissingEndw;
+        if (humanized.Contains("endp")) return GpplConstants.ParserCodes.MissingEndp;
+        return GpplConstants.ParserCodes.UnexpectedToken;
     }
 
     /// <summary>

@@ -53,8 +53,8 @@ internal static class GpplRegionAnalyzer
                         new Position(block.StartLine, block.NameStartColumn),
                         new Position(block.StartLine, block.NameEndColumn)),
                     Severity = DiagnosticSeverity.Warning,
-                    Code = "GPPL2009",
-                    Source = "gppl-semantic",
+                    Code = GpplConstants.SemanticCodes.RegionCrossesProcedure,
+                    Source = GpplConstants.SemanticDiagnosticSource,
                     Message = message
                 });
             }

@@ -240,7 +240,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
             if (_catalog.IsSystemName(name)) {
                 AddDiagnostic(idToken, _l10n.Get("diag.cannot_redeclare_system", name),
                     severity: DiagnosticSeverity.Error,
-                    code: "GPPL2001");
+                    code: GpplConstants.SemanticCodes.CannotRedeclareSystemVariable);
                 continue;
             }
 
@@ -363,9 +363,9 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
             _diagnostics.Add(new Diagnostic {
                 Range = TokenToRange(lhsToken),
                 Severity = DiagnosticSeverity.Warning,
-                Source = "gppl-semantic",
+                Source = GpplConstants.SemanticDiagnosticSource,
                 Message = _l10n.Get("diag.type_mismatch", lhsName, rhsName, lhsToken.Text),
-                Code = "GPPL2008"
+                Code = GpplConstants.SemanticCodes.TypeMismatch
             });
         }
     }
@@ -586,7 +586,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
             if (sym.Scope.Kind == GpplScopeKind.Global && scope.Kind == GpplScopeKind.Global) {
                 AddDiagnostic(token, _l10n.Get("diag.global_already_declared", name),
                     severity: DiagnosticSeverity.Warning,
-                    code: "GPPL2002");
+                    code: GpplConstants.SemanticCodes.GlobalVariableAlreadyDeclared);
                 return true;
             }
             if (sym.Scope.Kind == GpplScopeKind.Local
@@ -595,7 +595,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
                     StringComparison.OrdinalIgnoreCase)) {
                 AddDiagnostic(token, _l10n.Get("diag.variable_already_in_scope", name),
                     severity: DiagnosticSeverity.Warning,
-                    code: "GPPL2003");
+                    code: GpplConstants.SemanticCodes.VariableAlreadyDeclaredInScope);
                 return true;
             }
         }
@@ -622,9 +622,9 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
                 _diagnostics.Add(new Diagnostic {
                     Range = range,
                     Severity = severity,
-                    Source = "gppl-semantic",
+                    Source = GpplConstants.SemanticDiagnosticSource,
                     Message = _l10n.Get(messageKey, name),
-                    Code = "GPPL2007",
+                    Code = GpplConstants.SemanticCodes.UndeclaredIdentifier,
                 });
                 continue;
             }
@@ -668,7 +668,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
                 && !sym.Modifiers.HasFlag(GpplSymbolModifiers.System)) {
                 AddDiagnostic(token, _l10n.Get("diag.local_shadows_global", name),
                     severity: DiagnosticSeverity.Warning,
-                    code: "GPPL2004");
+                    code: GpplConstants.SemanticCodes.LocalShadowsGlobal);
                 return;
             }
         }
@@ -686,7 +686,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
             AddDiagnostic(_firstProcedureNameToken,
                 _l10n.Get("diag.missing_init_procedure"),
                 severity: DiagnosticSeverity.Warning,
-                code: "GPPL2005");
+                code: GpplConstants.SemanticCodes.MissingInitProcedure);
         }
 
         // Globals outside an init procedure are reported only if the file has an init procedure to
@@ -696,7 +696,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
                 AddDiagnostic(token,
                     _l10n.Get("diag.global_outside_init", varName),
                     severity: DiagnosticSeverity.Information,
-                    code: "GPPL2006");
+                    code: GpplConstants.SemanticCodes.GlobalOutsideInit);
             }
         }
     }
@@ -712,7 +712,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
         var diagnostic = new Diagnostic {
             Range = TokenToRange(token),
             Severity = severity,
-            Source = "gppl-semantic",
+            Source = GpplConstants.SemanticDiagnosticSource,
             Message = message,
         };
         // The code is attached only when one is given, so diagnostics without a code leave Code
