@@ -1,5 +1,5 @@
-// GPPL: the post-processor language. The token order fixes the token numbers that the formatter
-// and the semantic tokens handler use; keywords stand before Id so they win.
+// GPPL: the post-processor language. The token order matters: the formatter and the semantic
+// tokens handler test ranges of token types; keywords stand before Id so they win.
 grammar GPPL;
 
 options { caseInsensitive = true; }

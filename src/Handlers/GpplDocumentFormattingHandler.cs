@@ -190,46 +190,45 @@ internal sealed class GpplDocumentFormattingHandler : DocumentFormattingHandlerB
     private sealed class CstFormatter
     {
         /// <summary>
-        /// These are grammar token type numbers; each set must be kept in step with the generated
-        /// parser's token numbering.
+        /// Token types of the generated parser, grouped by how the formatter spaces them.
         /// </summary>
         private static readonly HashSet<int> SpacedOperators =
         [
-            99,
-            53,
-            54,
-            55,
-            56,
-            57,
-            58,
-            47,
-            48,
-            49,
-            50,
-            51,
-            52,
-            94,
-            95,
-            97,
-            96,
+            GPPLParser.AssignmentOperator,
+            GPPLParser.Equal,
+            GPPLParser.NotEqual,
+            GPPLParser.Less,
+            GPPLParser.LessOrEqual,
+            GPPLParser.Greater,
+            GPPLParser.GreaterOrEqual,
+            GPPLParser.Eq,
+            GPPLParser.Ne,
+            GPPLParser.Lt,
+            GPPLParser.Le,
+            GPPLParser.Gt,
+            GPPLParser.Ge,
+            GPPLParser.Plus,
+            GPPLParser.Minus,
+            GPPLParser.Divide,
+            GPPLParser.Multiply,
         ];
 
         private static readonly HashSet<int> NoSpaceBefore =
         [
-            104,
-            108,
-            114,
-            101,
-            102,
-            98,
+            GPPLParser.RightParenthesis,
+            GPPLParser.RightBracket,
+            GPPLParser.Percent,
+            GPPLParser.Comma,
+            GPPLParser.Colon,
+            GPPLParser.Ampersand,
         ];
 
         private static readonly HashSet<int> NoSpaceAfter =
         [
-            103,
-            107,
-            113,
-            98,
+            GPPLParser.LeftParenthesis,
+            GPPLParser.LeftBracket,
+            GPPLParser.Question,
+            GPPLParser.Ampersand,
         ];
 
         private readonly StringBuilder _sb;
@@ -492,7 +491,7 @@ internal sealed class GpplDocumentFormattingHandler : DocumentFormattingHandlerB
             var text = token.Text;
 
             // These token types are never emitted.
-            if (type == 112 || type == 2)
+            if (type == GPPLParser.NewLine || type == GPPLParser.Comment)
                 return;
 
             // Cooperative cancellation check every 64 token emissions.
@@ -527,7 +526,7 @@ internal sealed class GpplDocumentFormattingHandler : DocumentFormattingHandlerB
             _sb.Append(text);
             // A sign counts as unary only when it follows an operator, an opening token or the
             // start of a line.
-            _lastWasUnary = (type == 94 || type == 95) && _lastWasOperatorOrOpen;
+            _lastWasUnary = (type == GPPLParser.Plus || type == GPPLParser.Minus) && _lastWasOperatorOrOpen;
             _lastWasOperatorOrOpen = IsOperatorOrOpen(type);
             _lastTokenType = type;
         }
@@ -536,10 +535,10 @@ internal sealed class GpplDocumentFormattingHandler : DocumentFormattingHandlerB
         {
             // These checks run in order and the first match decides, so moving a rule changes
             // spacing everywhere below it.
-            if (type == 106)
+            if (type == GPPLParser.RightCurlyBracket)
                 return true;
 
-            if (_lastTokenType == 105)
+            if (_lastTokenType == GPPLParser.LeftCurlyBracket)
                 return true;
 
             if (NoSpaceBefore.Contains(type))
@@ -553,7 +552,7 @@ internal sealed class GpplDocumentFormattingHandler : DocumentFormattingHandlerB
             {
                 // A sign following an operator or opening token keeps its space only
                 // when the previous token is itself a spaced operator.
-                if ((type == 94 || type == 95) && _lastWasOperatorOrOpen)
+                if ((type == GPPLParser.Plus || type == GPPLParser.Minus) && _lastWasOperatorOrOpen)
                 {
                     return SpacedOperators.Contains(_lastTokenType);
                 }
@@ -569,10 +568,10 @@ internal sealed class GpplDocumentFormattingHandler : DocumentFormattingHandlerB
                 return true;
             }
 
-            if (_lastTokenType == 101)
+            if (_lastTokenType == GPPLParser.Comma)
                 return true;
 
-            if (_lastTokenType == 102)
+            if (_lastTokenType == GPPLParser.Colon)
                 return false;
 
             // Keywords always get space after.
@@ -589,31 +588,32 @@ internal sealed class GpplDocumentFormattingHandler : DocumentFormattingHandlerB
 
             // Reached only when no earlier rule applied; with nothing emitted yet on the line, no
             // space is added.
-            return type == 105 && _lastTokenType != -1;
+            return type == GPPLParser.LeftCurlyBracket && _lastTokenType != -1;
         }
 
         private static bool IsValueToken(int type) =>
             type switch
             {
-                78
-                or 100
-                or 104
-                or 109
-                or 110
-                or 111
-                or 114
-                or 115
-                or 116
-                or 117 => true,
+                GPPLParser.BooleanConstant
+                or GPPLParser.Pi
+                or GPPLParser.RightParenthesis
+                or GPPLParser.Id
+                or GPPLParser.String
+                or GPPLParser.Char
+                or GPPLParser.Percent
+                or GPPLParser.ProcedureName
+                or GPPLParser.Integer
+                or GPPLParser.Numeric => true,
                 _ => false,
             };
 
         private static bool IsKeyword(int type) =>
-            type is (>= 59 and <= 66) or (>= 71 and <= 77) or 79 or (>= 81 and <= 93);
+            type is (>= GPPLParser.GlobalScope and <= GPPLParser.Inc) or (>= GPPLParser.If and <= GPPLParser.Endw)
+                or GPPLParser.NotWord or (>= GPPLParser.And and <= GPPLParser.Col);
 
         private static bool IsOperatorOrOpen(int type) =>
             SpacedOperators.Contains(type)
-            || type is 103 or 105 or 107 or 101
+            || type is GPPLParser.LeftParenthesis or GPPLParser.LeftCurlyBracket or GPPLParser.LeftBracket or GPPLParser.Comma
             || type == -1; // nothing emitted yet
 
         private static string MakeIndent(int level) =>

@@ -194,76 +194,76 @@ internal sealed class GpplSemanticTokensHandler : SemanticTokensHandlerBase
         switch (token.Type)
         {
             // The two identifier token types are first looked up by their 0-based start position
-            // in the symbol table. If no symbol is found, 115 falls back to function and the other
-            // to variable, with no modifiers.
-            case 109:
-            case 115:
+            // in the symbol table. If no symbol is found, a procedure name falls back to function and
+            // an id to variable, with no modifiers.
+            case GPPLLexer.Id:
+            case GPPLLexer.ProcedureName:
             {
                 var key = (token.Line - 1, token.Column);
                 if (symbolLookup.TryGetValue(key, out var resolved))
                 {
                     return resolved;
                 }
-                var typeFallback = token.Type == 115 ? TFunction : TVariable;
+                var typeFallback = token.Type == GPPLLexer.ProcedureName ? TFunction : TVariable;
                 return (typeFallback, 0);
             }
-            case 2:
+            case GPPLLexer.Comment:
                 return (TComment, 0);
-            case 110:
-            case 111:
+            case GPPLLexer.String:
+            case GPPLLexer.Char:
                 return (TString, 0);
-            case 100:
-            case 116:
-            case 117:
+            case GPPLLexer.Pi:
+            case GPPLLexer.Integer:
+            case GPPLLexer.Numeric:
                 return (TNumber, 0);
 
-            case 78:
+            case GPPLLexer.BooleanConstant:
                 return (TVariable, MReadonly | MDefaultLibrary | MBoolean);
 
             // Case order matters only where patterns could overlap. None of the ranges below
             // overlap, so each token type maps to exactly one entry.
-            case >= 61 and <= 64:
+            case >= GPPLLexer.NumericType and <= GPPLLexer.LogicalType:
                 return (TClass, 0);
 
-            case 59:
-            case 60:
+            case GPPLLexer.GlobalScope:
+            case GPPLLexer.LocalScope:
                 return (TNamespace, 0);
 
-            case >= 85 and <= 88:
+            case >= GPPLLexer.Return and <= GPPLLexer.Break:
                 return (TKeyword, MInterrupt);
 
-            case 66:
-            case >= 71 and <= 77:
-            case 83:
+            case GPPLLexer.Inc:
+            case >= GPPLLexer.If and <= GPPLLexer.Endw:
+            case GPPLLexer.Endp:
                 return (TKeyword, 0);
 
-            case 65:
+            case GPPLLexer.Call:
                 return (TFunction, 0);
 
-            case >= 67 and <= 70:
-            case 84:
-            case >= 89 and <= 93:
+            case >= GPPLLexer.Active and <= GPPLLexer.Odd:
+            case GPPLLexer.Trace:
+            case >= GPPLLexer.Print and <= GPPLLexer.Col:
                 return (TKeyword, 0);
 
-            case >= 3 and <= 30:
+            case >= GPPLLexer.Abs and <= GPPLLexer.Torad:
                 return (TFunction, 0);
 
-            case >= 31 and <= 46:
+            case >= GPPLLexer.Date and <= GPPLLexer.Upper:
                 return (TFunction, 0);
 
-            case >= 94 and <= 99:
+            case >= GPPLLexer.Plus and <= GPPLLexer.AssignmentOperator:
                 return (TOperator, 0);
 
-            case >= 53 and <= 58:
+            case >= GPPLLexer.Equal and <= GPPLLexer.GreaterOrEqual:
                 return (TOperator, 0);
 
-            case 80:
+            case GPPLLexer.Not:
                 return (TOperator, 0);
 
-            case >= 47 and <= 52:
-            case 79:
-            case 81:
-            case 82:
+            case >= GPPLLexer.Eq and <= GPPLLexer.Ge:
+            case GPPLLexer.NotWord:
+            case GPPLLexer.And:
+            case GPPLLexer.Or:
                 return (TKeyword, 0);
 
             // Unlisted token types, such as whitespace, are left to the client's TextMate grammar.
