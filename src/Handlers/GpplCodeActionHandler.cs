@@ -467,11 +467,9 @@ internal sealed class GpplCodeActionHandler : CodeActionHandlerBase
     {
         // Only the start line is used; the brace goes at the end of that line even if the
         // diagnostic spans several lines.
-        var anchorLine = diagnostic.Range.Start.Line;
-        if (anchorLine >= lines.Length)
+        var zeroBasedLine = diagnostic.Range.Start.Line;
+        if (zeroBasedLine >= lines.Length)
             return null;
-
-        var zeroBasedLine = anchorLine;
 
         var lineText = lines[zeroBasedLine];
         var insertPoint = new Position(zeroBasedLine, lineText.Length);

@@ -76,7 +76,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
         var analysis = _cache.GetAnalysis(request.TextDocument.Uri.ToString());
         var afterCallKeyword = IsAfterCallKeyword(analysis, request.Position);
 
-        // Issue 1: explicit space trigger fires after every keyword + space. Return
+        // An explicit space trigger fires after every keyword + space. Return
         // empty so VSCode doesn't re-issue completions per token. Allow through when
         // the user typed `call ` (we need to show procedures there).
         if (IsSpaceTrigger(request.Context) && !afterCallKeyword)
@@ -178,7 +178,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
                                 Kind = MarkupKind.Markdown,
                                 Value = symbol.Documentation
                             },
-                        // Issue 2: for procedures, replace only the identifier chars before
+                        // For procedures, replace only the identifier chars before
                         // the cursor — funneling them through the same edit path as system
                         // procedures keeps insertion working in every context.
                         TextEdit = isProc ? BuildProcTextEdit(replaceInfo, symbol.Name) : null,
@@ -193,7 +193,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
 
         // Add system variables
         var catalog = _locale.Catalog;
-        var l10n2 = _locale.L10n;
+        var texts = _locale.L10n;
         if (!afterCallKeyword)
         {
             foreach (var (_, variable) in catalog.Variables)
@@ -202,7 +202,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
                 {
                     Label = variable.Name,
                     Kind = CompletionItemKind.Variable,
-                    Detail = l10n2.Get("completion.system_type", variable.Type.ToString().ToLowerInvariant()),
+                    Detail = texts.Get("completion.system_type", variable.Type.ToString().ToLowerInvariant()),
                     Documentation = string.IsNullOrEmpty(variable.Summary)
                         ? null
                         : new MarkupContent { Kind = MarkupKind.Markdown, Value = variable.Summary },
@@ -218,7 +218,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
                     Label = proc.Name,
                     FilterText = StripAt(proc.Name),
                     Kind = CompletionItemKind.Function,
-                    Detail = l10n2.Get("completion.system_procedure"),
+                    Detail = texts.Get("completion.system_procedure"),
                     Documentation = string.IsNullOrEmpty(proc.Description)
                         ? null
                         : new MarkupContent { Kind = MarkupKind.Markdown, Value = proc.Description },
@@ -252,7 +252,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
                     {
                         Label = v.GppName,
                         Kind = CompletionItemKind.Variable,
-                        Detail = l10n2.Get("completion.vmid_type", typeStr),
+                        Detail = texts.Get("completion.vmid_type", typeStr),
                         Documentation = docMd is null
                             ? null
                             : new MarkupContent { Kind = MarkupKind.Markdown, Value = docMd },
@@ -272,7 +272,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
                     Label = proc.Name,
                     FilterText = StripAt(proc.Name),
                     Kind = CompletionItemKind.Function,
-                    Detail = l10n2.Get("completion.system_procedure"),
+                    Detail = texts.Get("completion.system_procedure"),
                     Documentation = string.IsNullOrEmpty(proc.Description)
                         ? null
                         : new MarkupContent { Kind = MarkupKind.Markdown, Value = proc.Description },
@@ -310,7 +310,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
             }
         }
 
-        // Issue 1: we return IsIncomplete = true whenever the user is typing an
+        // We return IsIncomplete = true whenever the user is typing an
         // identifier prefix of ≥2 chars and filtering dropped items — tells VSCode
         // to re-fetch on each keystroke. The ≥2 threshold skips the unhelpful
         // empty/single-char re-fetch.
@@ -479,7 +479,7 @@ internal sealed class GpplCompletionHandler : CompletionHandlerBase
         name.StartsWith('@') ? name[1..] : name;
 
     /// <summary>
-    /// The range to replace when inserting a procedure completion (Issue 2). Covers
+    /// The range to replace when inserting a procedure completion. Covers
     /// the identifier chars immediately before the cursor; if that range is preceded
     /// by an `@`, the leading `@` is dropped from the inserted text because it would
     /// duplicate the one already sitting in the buffer.

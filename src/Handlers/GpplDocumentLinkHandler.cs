@@ -70,13 +70,13 @@ internal sealed class GpplDocumentLinkHandler : DocumentLinkHandlerBase
         var tree = analysis?.Snapshot.Tree;
         if (tree == null) return Task.FromResult<DocumentLinkContainer?>(null);
 
-        var filePath = TryGetDirectory(uri);
-        if (filePath == null) return Task.FromResult<DocumentLinkContainer?>(null);
+        var directory = TryGetDirectory(uri);
+        if (directory == null) return Task.FromResult<DocumentLinkContainer?>(null);
 
         var links = new List<DocumentLink>();
         foreach (var inc in EnumerateIncludes(tree))
         {
-            var link = TryBuildLink(inc, filePath);
+            var link = TryBuildLink(inc, directory);
             if (link != null) links.Add(link);
         }
         _logger.LogDebug(
@@ -126,15 +126,15 @@ internal sealed class GpplDocumentLinkHandler : DocumentLinkHandlerBase
         // The raw text still carries its delimiters, so anything shorter than two characters
         // cannot hold a name. For "a.ppl" (7 chars) the name is a.ppl (5 chars).
         if (raw.Length < 2) return null;
-        var names = raw[1..^1];   // strip one char from each end
-        if (string.IsNullOrWhiteSpace(names)) return null;
+        var fileName = raw[1..^1];   // strip one char from each end
+        if (string.IsNullOrWhiteSpace(fileName)) return null;
         // Only a bare file name is accepted, never a path, so the target must sit directly in the
         // including file's folder.
-        if (!IsSafeIncludeName(names)) return null;
+        if (!IsSafeIncludeName(fileName)) return null;
 
         string fullPath;
         // Combine or GetFullPath can throw on odd input; such an include simply produces no link.
-        try { fullPath = Path.GetFullPath(Path.Combine(currentDir, names)); }
+        try { fullPath = Path.GetFullPath(Path.Combine(currentDir, fileName)); }
         catch { return null; }
 
         // Reject anything that ends up outside the including file's directory.

@@ -54,10 +54,10 @@ internal sealed class GpplDocumentSymbolHandler : DocumentSymbolHandlerBase
         }
 
         // Build hierarchical structure instead of flat list
-        var allSymbols = analysis.SymbolTable;
+        var symbolTable = analysis.SymbolTable;
         // Procedure names key the child lists case-insensitively; two procedures differing only in
         // case share one list.
-        var procs = allSymbols.GetProcedures().ToList();
+        var procs = symbolTable.GetProcedures().ToList();
         var procSymbols = new Dictionary<string, List<DocumentSymbol>>(StringComparer.OrdinalIgnoreCase);
         foreach (var p in procs)
         {
@@ -68,7 +68,7 @@ internal sealed class GpplDocumentSymbolHandler : DocumentSymbolHandlerBase
         var topGlobals = new List<OutlineItem>();
 
         // First pass: attach parameters and locals to their owning procedures.
-        foreach (var sym in allSymbols.AllSymbols)
+        foreach (var sym in symbolTable.AllSymbols)
         {
             if (sym.Kind == GpplSymbolKind.Procedure)
             {
@@ -120,14 +120,14 @@ internal sealed class GpplDocumentSymbolHandler : DocumentSymbolHandlerBase
                 children));
         }
 
-        var text = analysis.Snapshot.Lines;
-        var regionBlocks = GpplRegionScanner.Scan(text);
+        var lines = analysis.Snapshot.Lines;
+        var regionBlocks = GpplRegionScanner.Scan(lines);
         var regionItems = new List<OutlineItem>(regionBlocks.Count);
         foreach (var block in regionBlocks)
         {
             // The end column is the length of the closing line without any carriage return. A
             // block ending past the text gets column 0.
-            var endCol = block.EndLine < text.Length ? text[block.EndLine].TrimEnd('\r').Length : 0;
+            var endCol = block.EndLine < lines.Length ? lines[block.EndLine].TrimEnd('\r').Length : 0;
             regionItems.Add(new OutlineItem(
                 block.DisplayName,
                 null,

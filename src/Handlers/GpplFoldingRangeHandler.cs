@@ -7,7 +7,7 @@ using IxraRix.GPPL.Server.Parsing;
 
 namespace IxraRix.GPPL.Server.Handlers
 {
-    /// <summary>Handles foldingRange requests — if/endif, while/endw, comment blocks, and zloc regions.</summary>
+    /// <summary>Handles foldingRange requests — if/endif, while/endw, comment blocks, and regions.</summary>
     internal sealed class GpplFoldingRangeHandler : FoldingRangeHandlerBase
     {
         private readonly ILogger<GpplFoldingRangeHandler> _logger;
@@ -138,7 +138,7 @@ namespace IxraRix.GPPL.Server.Handlers
         }
 
         /// <summary>
-        /// Folds blocks bounded by matching <c>#zloc_reg</c> / <c>#zloc_endreg</c> markers. Unclosed
+        /// Folds blocks bounded by matching <c>;#region</c> / <c>;#endregion</c> markers. Unclosed
         /// regions are skipped (no fold) because the user likely has a typo mid-edit.
         /// </summary>
         private static void AddRegionFolding(string[] lines, List<FoldingRange> ranges, CancellationToken ct)
@@ -148,7 +148,7 @@ namespace IxraRix.GPPL.Server.Handlers
             foreach (var block in GpplRegionScanner.Scan(lines))
             {
                 if (!block.IsClosed) continue;
-                var endLine = block.EndLine - 1; // exclude the #zloc_endreg line
+                var endLine = block.EndLine - 1; // exclude the ;#endregion line
                 // A region whose markers are on adjacent lines has an empty body and is not
                 // folded.
                 if (endLine > block.StartLine)

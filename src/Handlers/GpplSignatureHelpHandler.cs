@@ -53,8 +53,8 @@ internal sealed class GpplSignatureHelpHandler : SignatureHelpHandlerBase
             return Task.FromResult<SignatureHelp?>(null);
 
         var lines = analysis.Snapshot.Lines;
-        var line     = (int)request.Position.Line;
-        var charIdx  = (int)request.Position.Character;
+        var line     = request.Position.Line;
+        var charIdx  = request.Position.Character;
 
         if (line >= lines.Length) return Task.FromResult<SignatureHelp?>(null);
         var lineText = lines[line];

@@ -99,8 +99,7 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
         // Cross-file suppression needs both a provider and a document URI. Without either one it
         // stays off.
         _proSuppressUndeclared = _proFeatures is not null && _documentUri is not null
-            ? _proFeatures.CanHandleMultiFile
-            : false;
+            && _proFeatures.CanHandleMultiFile;
         Visit(tree);
         // The order matters. References must resolve first, because resolution adds system and
         // VMID symbols to _byName. The deferred checks then see the completed table.
@@ -164,11 +163,11 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
                     if (vType is not null) {
                         var typeToken = vType.NumericType() ?? vType.IntegerType()
                             ?? vType.StringType() ?? vType.LogicalType();
-                        var typeToken2 = typeToken?.Symbol;
-                        if (typeToken2 is not null) {
+                        var typeSymbol = typeToken?.Symbol;
+                        if (typeSymbol is not null) {
                             _extraTokens.Add(new GpplExtraToken(
-                                TokenToRange(typeToken2),
-                                typeToken2.Text.Length,
+                                TokenToRange(typeSymbol),
+                                typeSymbol.Text.Length,
                                 GpplExtraTokenKind.Type));
                         }
                     }
@@ -220,11 +219,11 @@ internal sealed class GpplSymbolTableBuilder : GPPLBaseVisitor<object?> {
         if (vTypeCtx is not null) {
             var typeToken = vTypeCtx.NumericType() ?? vTypeCtx.IntegerType()
                 ?? vTypeCtx.StringType() ?? vTypeCtx.LogicalType();
-            var typeToken2 = typeToken?.Symbol;
-            if (typeToken2 is not null) {
+            var typeSymbol = typeToken?.Symbol;
+            if (typeSymbol is not null) {
                 _extraTokens.Add(new GpplExtraToken(
-                    TokenToRange(typeToken2),
-                    typeToken2.Text.Length,
+                    TokenToRange(typeSymbol),
+                    typeSymbol.Text.Length,
                     GpplExtraTokenKind.Type));
             }
         }

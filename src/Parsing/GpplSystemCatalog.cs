@@ -60,7 +60,7 @@ public sealed class GpplSystemCatalog
     // ---- loading ----
 
     /// <summary>Loads the catalogue with default (non-localized) texts.</summary>
-    public static GpplSystemCatalog Load() => Load((string?)null);
+    public static GpplSystemCatalog Load() => Load(null);
 
     /// <summary>Loads the catalogue, applying localized texts for the given locale if available.</summary>
     public static GpplSystemCatalog Load(string? locale)

@@ -38,7 +38,7 @@ public interface IProFeatureProvider
     /// </summary>
     Task<bool> IsIncludedByOthersAsync(DocumentUri uri, CancellationToken ct);
 
-    // --- Multi-file (Phase 2) ---
+    // --- Multi-file ---
     Task<Hover?> HoverAcrossFilesAsync(DocumentUri fromUri, string symbolName, CancellationToken ct);
     /// <summary>
     /// The partialName argument is the typed prefix, and it may be empty at the start of a word.
